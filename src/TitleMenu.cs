@@ -93,7 +93,7 @@ public class TitleMenu : MonoBehaviour
         "valbebex", "any", "all");
     }
 
-    private void Host()
+    public void Host()
     {
         NetWorker server;
 

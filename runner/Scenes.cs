@@ -163,19 +163,22 @@ public static class Scenes
         CustomizationDictionary dictionary = Make("Customization Dictionary").AddComponent<CustomizationDictionary>();
         dictionary.skincolorChoices = new[] { new Color(0.9f, 0.75f, 0.6f), new Color(0.55f, 0.4f, 0.3f) };
         dictionary.haircolorChoices = new[] { Color.black, new Color(0.6f, 0.4f, 0.2f) };
-        dictionary.headModels = Parts("Head", 2, "Skin");
-        dictionary.topModels = Parts("Top", 2, "Untagged");
-        dictionary.legModels = Parts("Legs", 2, "Untagged");
-        dictionary.shoeModels = Parts("Shoes", 2, "Untagged");
-        dictionary.accessoryModels = System.Enum.GetValues<GameEnvironment>().Select(env => Parts(env + " Accessory", 1, "Untagged")[0]).ToArray();
+        dictionary.headModels = Parts("Head", 2, true);
+        dictionary.topModels = Parts("Top", 2);
+        dictionary.legModels = Parts("Legs", 2);
+        dictionary.shoeModels = Parts("Shoes", 2);
+        dictionary.accessoryModels = System.Enum.GetValues<GameEnvironment>().Select(env => Parts(env + " Accessory", 1)[0]).ToArray();
     }
 
-    static GameObject[] Parts(string name, int count, string tag)
+    /// <summary>Blank parts; a head's sprite takes the skin colour, its hair the hair colour.</summary>
+    static GameObject[] Parts(string name, int count, bool head = false)
     {
         return Enumerable.Range(0, count).Select(i =>
         {
             GameObject part = Engine.Prefab(count > 1 ? name + " " + i : name);
-            part.AddComponent<SpriteRenderer>().tag = tag;
+            if (!head) return part;
+            part.AddComponent<SpriteRenderer>().tag = "Skin";
+            Make("Hair", part.transform).AddComponent<SpriteRenderer>().tag = "Hair";
             return part;
         }).ToArray();
     }

@@ -270,8 +270,7 @@ public class ChainGameManager : ChainGameManagerBehavior
         }
 
         graveyard = GameObject.FindGameObjectWithTag("ChainGraveyard").gameObject.transform.position;
-        // Counts are based on stations other than the supplier, so the supplier's 3-link block is
-        // reused as surplus.
+        // Counts are based on stations other than the supplier.
         int linkCount = playerListMinusSupplier.Count * 3;
         if (playerListMinusSupplier.Count % 3 == 0)
         {
@@ -313,35 +312,27 @@ public class ChainGameManager : ChainGameManagerBehavior
 
         yield return new WaitForSeconds(5);
 
+        // Blocks of 3 go to the stations other than the supplier, in order.
+        int block = 0;
         for (int i = 0; i < GameSceneInit.Instance.nodeList.Length; i++)
         {
             if (i + 1 != supplierID)
             {
-                networkedLinks[i * 3].RpcAssignToNode(i + 1);
+                networkedLinks[block * 3].RpcAssignToNode(i + 1);
                 yield return new WaitForSeconds(0.3f);
-                networkedLinks[i * 3 + 1].RpcAssignToNode(i + 1);
+                networkedLinks[block * 3 + 1].RpcAssignToNode(i + 1);
                 yield return new WaitForSeconds(0.3f);
-                networkedLinks[i * 3 + 2].RpcAssignToNode(i + 1);
+                networkedLinks[block * 3 + 2].RpcAssignToNode(i + 1);
                 yield return new WaitForSeconds(0.3f);
+                block++;
             }
         }
 
-        // Surplus indexes are the supplier's skipped block plus whatever lies past the block
-        // assignment.
-        var linkIndexes = new List<int> { (supplierID - 1) * 3, (supplierID - 1) * 3 + 1, (supplierID - 1) * 3 + 2 };
-        if (linkCount - playerListMinusSupplier.Count * 3 != linkIndexes.Count)
+        // Surplus indexes are whatever lies past the block assignment.
+        var linkIndexes = new List<int>();
+        for (int i = playerListMinusSupplier.Count * 3; i < linkCount; i++)
         {
-            var indexStart = playerListMinusSupplier.Count * 3;
-            // When the supplier is the last station its block already ends at indexStart, so the
-            // range is not shifted.
-            if (supplierID != GameSceneInit.Instance.nodeList.Length)
-                indexStart += 3;
-
-            for (int i = indexStart; i < linkCount; i++)
-            {
-                if (!linkIndexes.Contains(i))
-                    linkIndexes.Add(i);
-            }
+            linkIndexes.Add(i);
         }
 
         for (int i = playerListMinusSupplier.Count * 3; i < linkCount; i++)

@@ -60,7 +60,17 @@ public class GameManager : MonoBehaviour
 	{
 		loadingScreen.gameObject.SetActive(true);
 
-		scenesLoading.Add(SceneManager.LoadSceneAsync((int)targetScene, LoadSceneMode.Additive));
+		// The new screen replaces the ones before it; scene 0 stays
+		for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
+		{
+			if (SceneManager.GetSceneAt(i).buildIndex != 0)
+				SceneManager.UnloadSceneAsync(SceneManager.GetSceneAt(i));
+		}
+		AsyncOperation load = SceneManager.LoadSceneAsync((int)targetScene, LoadSceneMode.Additive);
+		load.completed += operation => SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex((int)targetScene));
+		scenesLoading.Add(load);
+		// The screen before's Initialisation is done; progress follows the new one's
+		Initialisation.current = null;
 		StartCoroutine(GetLoadScreenProgress());
 		StartCoroutine(GetTotalProgress());
 	}

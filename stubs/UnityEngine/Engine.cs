@@ -73,6 +73,12 @@ namespace UnityEngine
             Frame++;
             Time.deltaTime = deltaTime;
             Time.elapsed += deltaTime;
+            foreach (var unload in unloads.ToArray())
+            {
+                unloads.Remove(unload);
+                UnloadNow(unload.scene);
+                unload.op.Done();
+            }
             foreach (Load load in loads.Where(l => l.frame < Frame).ToArray())
             {
                 loads.Remove(load);
@@ -88,12 +94,6 @@ namespace UnityEngine
             Resume(false);
             Resume(true);
             ProcessDestroys();
-            foreach (var unload in unloads.ToArray())
-            {
-                unloads.Remove(unload);
-                UnloadNow(unload.scene);
-                unload.op.Done();
-            }
             Input.mouseDown = false;
         }
 
@@ -164,7 +164,7 @@ namespace UnityEngine
         {
             foreach (Component c in registry)
             {
-                if (c is Transform t && t.gameObject.activeInHierarchy && (t.name == nameOrPath || Path(t).EndsWith("/" + nameOrPath)))
+                if (c is Transform t && t.gameObject.activeInHierarchy && ("/" + Path(t)).EndsWith("/" + nameOrPath))
                     return t.gameObject;
             }
             return null;

@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Drives one peer, a game server left as facilitator, through the runner's scenes.</summary>
+static class Play
+{
+    public const float Frame = 0.05f;
+
+    public static void Server()
+    {
+        Runner.Boot();
+        while (Object.FindObjectOfType<TitleMenu>() == null) Engine.Step(Frame);
+        // As EndSession leaves the server: the facilitator, playing every scene alone.
+        GameData.instance.Facilitator = true;
+        Runner.Host(Frame);
+        Wait(2);
+    }
+
+    /// <summary>From the game choice to a dealt game with the clock running.</summary>
+    public static void Game(string choice, int players)
+    {
+        Server();
+        Do("click " + choice, 2);
+        Do("slide Player Count " + players);
+        Do("click Set Up", 2);
+        Do("click Begin", 10);
+        Do("click Play Pause");
+    }
+
+    public static void Wait(float seconds)
+    {
+        for (float t = 0; t < seconds; t += Frame) Engine.Step(Frame);
+    }
+
+    public static void Do(string command, float seconds = 0.5f)
+    {
+        string[] words = command.Split(' ', 2);
+        if (words[0] == "click") Assert.True(Engine.Find(words[1]) != null, "No active " + words[1]);
+        Runner.Command(command);
+        Wait(seconds);
+    }
+
+    public static string Show { get { return Engine.Dump(); } }
+
+    public static PlayerNode Node(int id) { return (PlayerNode)GameSceneInit.Instance.GetNodeByID(id); }
+
+    /// <summary>
+    /// The shortest list of moves, by the server's rules, that completes every card (standard) or
+    /// the order card at its holder (customer order): (from, to) sends a link, (from, 0) adds the
+    /// top link to the card.
+    /// </summary>
+    public static List<(int from, int to)> Solve(bool customerOrder)
+    {
+        PlayerNode[] nodes = GameSceneInit.Instance.nodeList;
+        int holder = customerOrder ? nodes.First(n => n.card != null).NodeID() : 0;
+        string Key(List<int>[] belts, int[] cards) => string.Join("|", belts.Select((b, i) => string.Join(",", b) + ":" + cards[i]));
+        var start = (belts: nodes.Select(n => n.beltLinks.Where(l => l != null).Select(l => (int)l.GetChainType()).ToList()).ToArray(), cards: new int[nodes.Length]);
+        var path = new Dictionary<string, (string previous, (int, int) move)> { [Key(start.belts, start.cards)] = (null, (0, 0)) };
+        var queue = new Queue<(List<int>[] belts, int[] cards)>(new[] { start });
+        while (queue.Count > 0)
+        {
+            var (belts, cards) = queue.Dequeue();
+            string key = Key(belts, cards);
+            bool done = customerOrder ? cards[holder - 1] == 4
+                : nodes.Select((n, i) => belts[i].Count == 0 && cards[i] == n.cardOrder.Count(t => t != ChainType.NULL)).All(x => x);
+            if (done)
+            {
+                var moves = new List<(int, int)>();
+                for (string at = key; path[at].previous != null; at = path[at].previous) moves.Insert(0, path[at].move);
+                return moves;
+            }
+            for (int a = 0; a < nodes.Length; a++)
+            {
+                if (belts[a].Count == 0) continue;
+                int top = belts[a][^1];
+                var next = new List<(int, int)>();
+                if (cards[a] < 4 && (!customerOrder || a == holder - 1) && (int)nodes[a].cardOrder[cards[a]] == top) next.Add((a + 1, 0));
+                for (int b = 0; b < nodes.Length; b++)
+                {
+                    int used = belts[b].Count + (customerOrder ? 0 : cards[b]);
+                    if (b != a && nodes[a].IsConnectedTo(nodes[b]) && used < 4) next.Add((a + 1, b + 1));
+                }
+                foreach (var (from, to) in next)
+                {
+                    var newBelts = belts.Select(x => x.ToList()).ToArray();
+                    int[] newCards = (int[])cards.Clone();
+                    newBelts[a].RemoveAt(newBelts[a].Count - 1);
+                    if (to == 0) newCards[a]++;
+                    else newBelts[to - 1].Add(top);
+                    string newKey = Key(newBelts, newCards);
+                    if (path.ContainsKey(newKey)) continue;
+                    path[newKey] = (key, (from, to));
+                    queue.Enqueue((newBelts, newCards));
+                }
+            }
+        }
+        return null;
+    }
+
+    /// <summary>Enters the moves where a client's requests reach the server.</summary>
+    public static void Moves(List<(int from, int to)> moves)
+    {
+        foreach (var (from, to) in moves)
+        {
+            if (to == 0) ChainGameManager.Instance.RpcAddToCard(from);
+            else ChainGameManager.Instance.RpcSendLink(from, to);
+            Wait(Frame);
+        }
+    }
+}

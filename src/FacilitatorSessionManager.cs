@@ -49,7 +49,7 @@ public class FacilitatorSessionManager : FacilitatorSessionManagerBehavior
         {
             if(SceneManager.GetActiveScene().buildIndex == 2)
             {
-                GameData.instance.FacilitatorPlayerList = ListInitializer.RepeatedDefault<PlayerProfile>(GameData.instance.PlayerCount);
+                GameData.instance.FacilitatorPlayerList = ListInitializer.Repeated(new PlayerProfile(), GameData.instance.PlayerCount);
             }
         }
     }
@@ -204,8 +204,8 @@ public class FacilitatorSessionManager : FacilitatorSessionManagerBehavior
             return;
         }
 
-        //Otherwise the player is entirely new, and we should set things up normally
-        MainThreadManager.Run(() =>
+        //Otherwise the player is entirely new, and we should set things up normally; the slot is
+        //taken at once, so a player joining in the same frame finds the next one
         {
             Debug.Log(string.Format("Setting up new profile. id: {0}", indexID));
 
@@ -217,7 +217,7 @@ public class FacilitatorSessionManager : FacilitatorSessionManagerBehavior
             GameData.instance.FacilitatorPlayerList[indexID] = p;
 
             networkObject.SendRpc(RPC_NOTIFY_PLAYER_ID, Receivers.AllBuffered, networkID, indexID + 1);
-        });
+        }
     }
 
     private void Update()

@@ -8,6 +8,7 @@ public class LobbyManager : MonoBehaviour
     private void Start()
     {
         MyLobbyPlayer = (SupplyChainLobbyPlayer)NetworkManager.Instance.InstantiateSupplyChainLobbyPlayer();
+        NetworkManager.Instance.InstantiateVOIPPlayer();
     }
 
     private void Update()

@@ -47,6 +47,7 @@ public class SupplyChainLobbyPlayer : SupplyChainLobbyPlayerBehavior
 
     private void OnDestroy()
     {
+        networkObject.Owner.Networker.disconnected -= Disconnected;
         networkObject.Destroy();
     }
 

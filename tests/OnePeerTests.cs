@@ -222,6 +222,26 @@ public class OnePeerTests
     }
 
     [Fact]
+    public void PlayerSlotsGoInJoinOrderStayWithAReturningPlayerAndFreeWhenOneLeaves()
+    {
+        Play.Server();
+        Play.Do("click Standard", 2);
+        Play.Do("click Set Up", 2);
+        FacilitatorSessionManager session = Object.FindObjectOfType<FacilitatorSessionManager>();
+        uint[] Slots() => GameData.instance.FacilitatorPlayerList.Select(p => p.ForgeNetworkid).ToArray();
+        const uint empty = int.MaxValue;
+        session.PlayerJoined(5, "Ann");
+        session.PlayerJoined(6, "Bo");
+        session.PlayerJoined(5, "Ann");
+        Assert.Equal(new[] { 5u, 6u, empty, empty, empty, empty }, Slots());
+
+        session.RemovePlayerID(new BeardedManStudios.Forge.Networking.RpcArgs(new object[] { 5u }));
+        Play.Wait(0.1f);
+        session.PlayerJoined(7, "Cy");
+        Assert.Equal(new[] { 7u, 6u, empty, empty, empty, empty }, Slots());
+    }
+
+    [Fact]
     public void TheFacilitatorsClockRunsPausesAddsAndResets()
     {
         Play.Game("Standard", 2);

@@ -70,6 +70,9 @@ public class ChainGameManager : ChainGameManagerBehavior
                 {
                     timer.TimerRunning = false;
                     playing = false;
+                    // The standard game checks below every frame; the customer order game ends here.
+                    if (GameData.instance.Variation == GameVariation.CUSTOMER_ORDER)
+                        CheckWinConditions();
                 }
                 networkObject.timer = timer.TimerSeconds;
             }

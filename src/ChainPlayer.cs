@@ -123,7 +123,8 @@ public class ChainPlayer : ChainPlayerBehavior
 
             if (Input.GetMouseButtonDown(0))
             {
-                if (myNode.beltLinks.Count <= 0)
+                // The belt keeps empty slots; a card holder may still pass the card.
+                if (myNode.beltLinks.Count(link => link != null) <= 0 && myNode.card == null)
                 {
                     FindObjectOfType<NotificationBox>().CreateNotification("Oops!", "You don't have any links to send!");
                     return;

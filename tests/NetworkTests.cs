@@ -1,61 +1,39 @@
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 /// <summary>Jobs across peers: a master, a server, a facilitator and players as separate processes.</summary>
 public class NetworkTests
 {
-    static Peer Facilitator()
-    {
-        var facilitator = new Peer();
-        facilitator.WaitFor("Title");
-        facilitator.Do("click Facilitator Tab", "type Code facilitator-code-1", "click Log In");
-        facilitator.WaitFor("Customer Order \"Customer Order\"");
-        return facilitator;
-    }
-
-    static Peer Player(string name)
-    {
-        var player = new Peer();
-        player.WaitFor("Title");
-        player.Do("type Name " + name, "click Play");
-        return player;
-    }
-
     [Fact]
     public void PlayersMeetTheFacilitatorThroughTheMasterServerAndFollowTheServersScreens()
     {
-        using var master = new Peer("master");
-        master.WaitForLog("Master server on");
-        using var server = new Peer("server");
-        master.WaitForLog("Registered Forge Game at 127.0.0.1:15937");
-        server.WaitFor("Game Choice \\(active\\)");
-
-        using Peer facilitator = Facilitator();
-        using Peer alice = Player("Alice");
-        alice.WaitFor("Waiting for the facilitator");
-        using Peer bob = Player("Bob");
-        bob.WaitFor("Waiting for the facilitator");
+        using var session = new Session("Alice", "Bob");
+        Peer alice = session.Players[0], bob = session.Players[1], facilitator = session.Facilitator;
+        session.Server.WaitFor("Game Choice \\(active\\)");
 
         facilitator.Do("click Standard");
         facilitator.WaitFor("Setup \\(active\\)");
         Assert.Contains("Game Choice (active)", alice.Show());
         facilitator.Do("slide Player Count 2", "click Set Up");
-        string lobby = facilitator.WaitFor("Name \"Bob\"");
-        Assert.Contains("Name \"Alice\"", lobby);
+        facilitator.WaitFor("Name \"Alice\"");
+        facilitator.WaitFor("Name \"Bob\"");
         alice.WaitFor("Lobby \\(active\\)");
 
         alice.WaitForLog("broadcasting the microphone at voice-");
         string address = Regex.Match(alice.Log, "at (voice-\\w+)").Groups[1].Value;
-        foreach (Peer peer in new[] { bob, facilitator, server }) peer.WaitForLog("receiving from " + address);
+        foreach (Peer peer in new[] { bob, facilitator, session.Server }) peer.WaitForLog("receiving from " + address);
 
         alice.Do("type Chat Input hi all");
         bob.WaitFor("Alice: hi all");
 
         facilitator.Do("click Begin");
-        string game = alice.WaitFor("Slot 1 \"[A-Z]");
+        session.Dealt();
+        string game = alice.Show();
         Assert.Contains("Time \"30:00\"", game);
         Assert.Matches("Node \\d [^\\n]*\\[order [A-Z]+[^\\n]*\\n *Label\\n *Name \"You\"", game);
-        bob.WaitFor("Name \"Alice\"");
+        Assert.Contains("Name \"Bob\"", game);
 
         facilitator.Do("type Chat Input in the game");
         alice.WaitFor("Facilitator: in the game");
@@ -64,31 +42,21 @@ public class NetworkTests
     [Fact]
     public void KickedPlayersQuitLateJoinersGetTheGameAndLosingTheServerReturnsToTheTitle()
     {
-        using var master = new Peer("master");
-        master.WaitForLog("Master server on");
-        using var server = new Peer("server");
-        master.WaitForLog("Registered");
-        using Peer facilitator = Facilitator();
-        using Peer alice = Player("Alice");
-        alice.WaitFor("Waiting for the facilitator");
-        using Peer bob = Player("Bob");
-        bob.WaitFor("Waiting for the facilitator");
-        facilitator.Do("click Standard");
-        facilitator.WaitFor("Setup \\(active\\)");
-        facilitator.Do("slide Player Count 2", "click Set Up");
-        facilitator.WaitFor("Name \"Bob\"");
-        string lobby = facilitator.WaitFor("Name \"Alice\"");
+        using var session = new Session("Alice", "Bob");
+        Peer facilitator = session.Facilitator;
+        session.ToLobby("Standard");
 
         // The first row's player is kicked: that client quits and its row goes.
-        string first = Regex.Match(lobby, "Player Row\\(Clone\\)\\n *Name \"(\\w+)\"").Groups[1].Value;
-        (Peer kicked, Peer stays, string other) = first == "Alice" ? (alice, bob, "Bob") : (bob, alice, "Alice");
+        string first = Regex.Match(facilitator.Show(), "Player Row\\(Clone\\)\\n *Name \"(\\w+)\"").Groups[1].Value;
+        Peer kicked = session.Players[first == "Alice" ? 0 : 1], stays = session.Players[first == "Alice" ? 1 : 0];
+        string other = first == "Alice" ? "Bob" : "Alice";
         facilitator.Do("click Player Row(Clone)/Kick");
         Assert.True(kicked.Exited());
         facilitator.WaitFor($"Name \"{first}\"", false);
 
         facilitator.Do("click Begin");
         stays.WaitFor("Slot 1 \"[A-Z]");
-        using Peer carol = Player("Carol");
+        Peer carol = session.Join("Carol");
         string late = carol.WaitFor("Slot 1 \"[A-Z]");
         Assert.Matches("Node \\d [^\\n]*\\[order [A-Z]+[^\\n]*\\n *Label\\n *Name \"You\"", late);
         Assert.Contains($"Name \"{other}\"", late);
@@ -96,8 +64,109 @@ public class NetworkTests
         stays.Do("quit");
         facilitator.WaitFor($"Facilitator: {other} has disconnected.");
 
-        server.Dispose();
+        session.Server.Dispose();
         carol.WaitFor("Title \\(active\\)");
         facilitator.WaitFor("Title \\(active\\)");
+    }
+
+    [Fact]
+    public void StandardGameMovesNoticesClockAndLifesaverShowOnEveryClient()
+    {
+        using var session = new Session("Alice", "Bob", "Carol");
+        session.ToLobby("Standard");
+        session.Facilitator.Do("click Begin");
+        session.Dealt();
+        Peer one = session.At(1), facilitator = session.Facilitator;
+        string view = one.Show();
+        Assert.Equal(3, Regex.Matches(view, "Head 0\\(Clone\\)").Count);
+        Assert.Equal(2, Regex.Matches(view, "Name \"(Alice|Bob|Carol)\"").Count);
+
+        facilitator.Do("click Play Pause");
+        Thread.Sleep(2500);
+        facilitator.Do("click Play Pause");
+        Thread.Sleep(1000);
+        string time = Regex.Match(session.Server.Show(), "Time \"([^\"]+)\"").Groups[1].Value;
+        Assert.NotEqual("30:00", time);
+        foreach (Peer peer in session.Players.Append(facilitator)) Assert.Contains($"Time \"{time}\"", peer.Show());
+        facilitator.Do("click Play Pause");
+
+        one.Do("click Node 3");
+        one.WaitFor("You aren't connected to this player.");
+        one.Do("click OK");
+        var state = session.State();
+        int full = System.Array.FindIndex(state.belts, b => b.Count == 4) + 1;
+        Peer neighbour = session.At(full == 2 ? 1 : 2);
+        neighbour.Do("click Node " + full);
+        neighbour.WaitFor("This player has no space for links!");
+        neighbour.Do("click OK");
+
+        // Moves clicked by the players until a card gets its first link (a few deals allow none:
+        // then one link is passed); every client sees the belts and cards as the server has them.
+        System.Func<int, int, bool> joined = (a, b) => System.Math.Abs(a - b) == 1;
+        var moves = Play.Solve(state.belts, state.orders, joined, 0, (belts, cards) => cards.Any(c => c > 0))
+            ?? Play.Solve(state.belts, state.orders, joined, 0, (belts, cards) => belts[1].Count != state.belts[1].Count);
+        session.Play(moves);
+        foreach (Match station in Regex.Matches(session.Server.Show(), "Node \\d \\[belt [^\\]]*\\] \\[card [^\\]]*\\]"))
+        {
+            foreach (Peer player in session.Players) player.WaitFor(Regex.Escape(station.Value), true, 10);
+        }
+        if (moves.Last().to == 0) session.At(moves.Last().from).WaitFor("Slot 1 \"[A-Z]+ added\"");
+
+        facilitator.Do("click Lifesaver", "click Node 1");
+        Thread.Sleep(500);
+        facilitator.Do("click Node 3");
+        facilitator.WaitFor("Lifesaver", false);
+        one.Do("click Node 3");
+        Thread.Sleep(1000);
+        Assert.DoesNotContain("aren't connected", one.Show());
+    }
+
+    [Fact]
+    public void CustomerOrderGamesAreWonFromTheClientsThenResultsRestartAndTheSessionEnds()
+    {
+        using var session = new Session("Alice", "Bob", "Carol");
+        session.ToLobby("Customer Order");
+        session.Facilitator.Do("click Begin");
+        session.Dealt();
+        session.Facilitator.Do("click Play Pause");
+        Peer holder = session.At(1), two = session.At(2);
+        holder.WaitFor("Order Slot 1");
+
+        holder.Do("click Node 2");
+        holder.WaitFor("Pass Card");
+        holder.Do("click Pass Card");
+        two.WaitFor("Order Slot 1");
+        two.Do("click Node 1");
+        two.WaitFor("Pass Card");
+        two.Do("click Pass Card");
+        holder.WaitFor("Order Slot 1");
+
+        for (int game = 1; game <= 2; game++)
+        {
+            var state = session.State();
+            var moves = Play.Solve(state.belts, state.orders, (a, b) => System.Math.Abs(a - b) == 1, 1, (belts, cards) => cards[0] == 4 && belts[0].Count == 0);
+            session.Play(moves, 1);
+            holder.Do("click Customer");
+            foreach (Peer peer in session.Players.Append(session.Facilitator)) peer.WaitFor("The customer has received the completed customer order.");
+            if (game == 1)
+            {
+                holder.Do("click Node 2");
+                holder.WaitFor("You don't have any links to send!");
+            }
+
+            session.Facilitator.Do("click Exit");
+            foreach (Peer player in session.Players) player.WaitFor($"Tab {game}\\n *Title \"Game {game}\"");
+            Assert.Matches("Name \"Bob\"\\n *Links \"\\d+ links passed\"\\n *Cards \"Card passed \\d+ times\"", session.Facilitator.Show());
+            if (game == 1)
+            {
+                session.Facilitator.Do("click Restart");
+                session.Dealt();
+                session.Facilitator.Do("click Play Pause");
+            }
+        }
+
+        session.Facilitator.Do("click End Session");
+        foreach (Peer peer in session.Players.Append(session.Facilitator)) Assert.True(peer.Exited());
+        session.Server.WaitFor("Game Choice \\(active\\)");
     }
 }

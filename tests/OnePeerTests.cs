@@ -99,13 +99,16 @@ public class OnePeerTests
     }
 
     [Fact]
-    public void StandardGameIsLostWhenTheClockRunsOut()
+    public void GamesAreLostWhenTheClockRunsOut()
     {
-        Play.Game("Standard", 2);
-        for (int minute = 0; minute < 31; minute++) Engine.Step(60);
-        Play.Wait(0.5f);
-        Assert.Equal("Oh no!", Text("Win Lose/Title"));
-        Assert.Null(Engine.Find("Node 1/Complete"));
+        foreach (var (choice, message) in new[] { ("Standard", "Not everyone completed their personal objective card."), ("Customer Order", "The customer didn't receive the completed customer order in time.") })
+        {
+            Play.Game(choice, 2);
+            for (int minute = 0; minute < 31; minute++) Engine.Step(60);
+            Play.Wait(0.5f);
+            Assert.Equal(("Oh no!", message), (Text("Win Lose/Title"), Text("Win Lose/Info")));
+            Assert.Null(Engine.Find("Node 1/Complete"));
+        }
     }
 
     [Fact]
@@ -216,9 +219,10 @@ public class OnePeerTests
         ChainGameManager.Instance.RpcSendLink(3, 2);
         Play.Wait(0.2f);
         Assert.Equal(full, Belts());
-        ChainGameManager.Instance.RpcSendLink(2, 1);
+        int to = BeltCount(1) < 4 ? 1 : 3;
+        ChainGameManager.Instance.RpcSendLink(2, to);
         Play.Wait(0.2f);
-        Assert.Equal(full[0] + 1, BeltCount(1));
+        Assert.Equal(full[to - 1] + 1, BeltCount(to));
     }
 
     [Fact]
@@ -271,10 +275,14 @@ public class OnePeerTests
         Play.Do("click Node 3");
         Assert.True(Play.Node(3).IsConnectedTo(Play.Node(1)));
         Assert.Null(GameObject.FindWithTag("Lifesaver"));
-        int before = BeltCount(3);
-        ChainGameManager.Instance.RpcSendLink(1, 3);
+
+        // A link passes along the cord, to whichever end has room (station 2 makes some if neither does).
+        if (BeltCount(1) == 4 && BeltCount(3) == 4) ChainGameManager.Instance.RpcSendLink(1, 2);
         Play.Wait(0.2f);
-        Assert.Equal(before + 1, BeltCount(3));
+        int to = BeltCount(3) < 4 ? 3 : 1, before = BeltCount(to);
+        ChainGameManager.Instance.RpcSendLink(4 - to, to);
+        Play.Wait(0.2f);
+        Assert.Equal(before + 1, BeltCount(to));
     }
 
     [Fact]

@@ -47,41 +47,50 @@ static class Play
 
     public static PlayerNode Node(int id) { return (PlayerNode)GameSceneInit.Instance.GetNodeByID(id); }
 
-    /// <summary>
-    /// The shortest list of moves, by the server's rules, that completes every card (standard) or
-    /// the order card at its holder (customer order): (from, to) sends a link, (from, 0) adds the
-    /// top link to the card.
-    /// </summary>
+    /// <summary>The moves that win the game dealt on this server (see Solve below).</summary>
     public static List<(int from, int to)> Solve(bool customerOrder)
     {
         PlayerNode[] nodes = GameSceneInit.Instance.nodeList;
+        ChainType[][] orders = nodes.Select(n => n.cardOrder).ToArray();
         int holder = customerOrder ? nodes.First(n => n.card != null).NodeID() : 0;
-        string Key(List<int>[] belts, int[] cards) => string.Join("|", belts.Select((b, i) => string.Join(",", b) + ":" + cards[i]));
-        var start = (belts: nodes.Select(n => n.beltLinks.Where(l => l != null).Select(l => (int)l.GetChainType()).ToList()).ToArray(), cards: new int[nodes.Length]);
-        var path = new Dictionary<string, (string previous, (int, int) move)> { [Key(start.belts, start.cards)] = (null, (0, 0)) };
-        var queue = new Queue<(List<int>[] belts, int[] cards)>(new[] { start });
+        return Solve(nodes.Select(n => n.beltLinks.Where(l => l != null).Select(l => l.GetChainType()).ToList()).ToArray(),
+            orders, (a, b) => nodes[a - 1].IsConnectedTo(nodes[b - 1]), holder,
+            (belts, cards) => holder > 0 ? cards[holder - 1] == 4 && belts[holder - 1].Count == 0
+                : Enumerable.Range(0, nodes.Length).All(i => belts[i].Count == 0 && cards[i] == orders[i].Count(t => t != ChainType.NULL)));
+    }
+
+    /// <summary>
+    /// The shortest list of moves, by the server's rules, to a goal on the belts and the counts of
+    /// links on the cards: (from, to) sends a link, (from, 0) adds the top link to the card; only
+    /// the order card's holder adds in the customer order game (holder > 0). Stations are numbered
+    /// from 1; belts list their links bottom first.
+    /// </summary>
+    public static List<(int from, int to)> Solve(List<ChainType>[] start, ChainType[][] orders, System.Func<int, int, bool> joined, int holder,
+        System.Func<List<ChainType>[], int[], bool> goal)
+    {
+        int count = start.Length;
+        string Key(List<ChainType>[] belts, int[] cards) => string.Join("|", belts.Select((b, i) => string.Join(",", b) + ":" + cards[i]));
+        var path = new Dictionary<string, (string previous, (int, int) move)> { [Key(start, new int[count])] = (null, (0, 0)) };
+        var queue = new Queue<(List<ChainType>[] belts, int[] cards)>(new[] { (start, new int[count]) });
         while (queue.Count > 0)
         {
             var (belts, cards) = queue.Dequeue();
             string key = Key(belts, cards);
-            bool done = customerOrder ? cards[holder - 1] == 4
-                : nodes.Select((n, i) => belts[i].Count == 0 && cards[i] == n.cardOrder.Count(t => t != ChainType.NULL)).All(x => x);
-            if (done)
+            if (goal(belts, cards))
             {
                 var moves = new List<(int, int)>();
                 for (string at = key; path[at].previous != null; at = path[at].previous) moves.Insert(0, path[at].move);
                 return moves;
             }
-            for (int a = 0; a < nodes.Length; a++)
+            for (int a = 0; a < count; a++)
             {
                 if (belts[a].Count == 0) continue;
-                int top = belts[a][^1];
+                ChainType top = belts[a][^1];
                 var next = new List<(int, int)>();
-                if (cards[a] < 4 && (!customerOrder || a == holder - 1) && (int)nodes[a].cardOrder[cards[a]] == top) next.Add((a + 1, 0));
-                for (int b = 0; b < nodes.Length; b++)
+                if (cards[a] < 4 && (holder == 0 || a == holder - 1) && orders[a][cards[a]] == top) next.Add((a + 1, 0));
+                for (int b = 0; b < count; b++)
                 {
-                    int used = belts[b].Count + (customerOrder ? 0 : cards[b]);
-                    if (b != a && nodes[a].IsConnectedTo(nodes[b]) && used < 4) next.Add((a + 1, b + 1));
+                    if (b != a && joined(a + 1, b + 1) && belts[b].Count + (holder > 0 ? 0 : cards[b]) < 4) next.Add((a + 1, b + 1));
                 }
                 foreach (var (from, to) in next)
                 {

@@ -56,7 +56,8 @@ namespace Assets.Scripts
         }
 
         /// <summary>
-        /// Places the link last recorded by AddToCard into the first free slot and counts it.
+        /// Places the link last recorded by AddToCard into the first free slot and counts it; on the
+        /// card holder's own peer AddToCard has already placed it, so it is only counted.
         /// </summary>
         public void UpdateCustomerOrder(){ 
 
@@ -64,7 +65,7 @@ namespace Assets.Scripts
             
             for (int i = 0; i < cardLinks.Capacity; i++)
             {
-                if (cardLinks[i] == null)
+                if (cardLinks[i] == null || cardLinks[i] == link)
                 {
                     cardLinks[i] = link;
                     LinkCounter++; 

@@ -58,7 +58,7 @@ public static class Scenes
         GameObject go = Make(name, parent);
         go.AddComponent<TextMeshProUGUI>().text = name;
         BetterButton button = go.AddComponent<BetterButton>();
-        Set(button, ("buttonImage", go.AddComponent<Image>()));
+        Set(button, ("buttonImage", go.AddComponent<Image>()), ("hoverColor", Color.gray), ("selectedColor", Color.black));
         button.OnButtonFired.AddListener(onFired);
         return button;
     }

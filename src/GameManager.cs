@@ -69,7 +69,7 @@ public class GameManager : MonoBehaviour
 		AsyncOperation load = SceneManager.LoadSceneAsync((int)targetScene, LoadSceneMode.Additive);
 		load.completed += operation => SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex((int)targetScene));
 		scenesLoading.Add(load);
-		// The screen before's Initialisation is done; progress follows the new one's
+		// Progress follows the new screen's Initialisation, not the finished one before it
 		Initialisation.current = null;
 		StartCoroutine(GetLoadScreenProgress());
 		StartCoroutine(GetTotalProgress());

@@ -355,15 +355,17 @@ public class OnePeerTests
         Assert.False(Engine.Find("Node 1/Hover").GetComponent<SpriteRenderer>().enabled);
 
         Play.Server();
-        BetterButton standard = Engine.Find("Standard").GetComponent<BetterButton>();
+        Image standard = Engine.Find("Standard").GetComponent<Image>();
         Play.Do("hover Standard");
-        Assert.Equal(Color.white, Engine.Find("Standard").GetComponent<Image>().color);
-        Assert.False(standard.isSelected);
+        Assert.Equal(Color.gray, standard.color);
+        Play.Do("leave Standard");
+        Assert.Equal(Color.white, standard.color);
         Play.Do("click Standard", 2);
         Assert.Equal("Setup", Active);
-        Assert.Equal(new[] { true, false, false }, Engine.Find("Environments").GetComponentsInChildren<BetterButton>().Select(b => b.isSelected));
+        Color[] Environments() => Engine.Find("Environments").GetComponentsInChildren<Image>().Select(i => i.color).ToArray();
+        Assert.Equal(new[] { Color.black, Color.white, Color.white }, Environments());
         Play.Do("click WAREHOUSE");
-        Assert.Equal(new[] { false, true, false }, Engine.Find("Environments").GetComponentsInChildren<BetterButton>().Select(b => b.isSelected));
+        Assert.Equal(new[] { Color.white, Color.black, Color.white }, Environments());
 
         var level = new GameObject("Door");
         level.AddComponent<BoxCollider>().isTrigger = true;

@@ -16,7 +16,7 @@ namespace BeardedManStudios.Forge.Networking.Unity
 {
     public class MainThreadManager : MonoBehaviour
     {
-        public enum UpdateType { FixedUpdate, Update }
+        public enum UpdateType { FixedUpdate }
 
         static MainThreadManager instance;
         static readonly ConcurrentQueue<Action> actions = new ConcurrentQueue<Action>();

@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace BeardedManStudios.Forge.Networking
 {
-    public enum Receivers { All, AllBuffered, Others, OthersBuffered, Server }
+    public enum Receivers { All, AllBuffered, OthersBuffered, Server }
 
     public class RpcArgs
     {

@@ -70,7 +70,6 @@ namespace UnityEngine
         static System.Random generator = new System.Random();
         public static void InitState(int seed) { generator = new System.Random(seed); }
         public static int Range(int minInclusive, int maxExclusive) { return maxExclusive <= minInclusive ? minInclusive : generator.Next(minInclusive, maxExclusive); }
-        public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }
     }
 
     public static class Debug

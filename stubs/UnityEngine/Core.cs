@@ -282,9 +282,8 @@ namespace UnityEngine
         internal bool done;
     }
 
-    public class YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForEndOfFrame { }
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }

@@ -127,7 +127,7 @@ namespace UnityEngine
             foreach (IPointerUpHandler h in target.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
             foreach (IPointerClickHandler h in target.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
             Button button = target.GetComponent<Button>();
-            if (button != null && button.interactable) button.onClick.Invoke();
+            if (button != null) button.onClick.Invoke();
             Toggle toggle = target.GetComponent<Toggle>();
             if (toggle != null) toggle.isOn = !toggle.isOn;
         }

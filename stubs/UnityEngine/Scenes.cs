@@ -13,8 +13,6 @@ namespace UnityEngine.SceneManagement
         public string name { get { return data?.name; } }
         public int buildIndex { get { return data == null ? -1 : data.index; } }
         public bool isLoaded { get { return data != null && data.loaded; } }
-        public bool IsValid() { return data != null; }
-        public GameObject[] GetRootGameObjects() { return data.roots.ToArray(); }
     }
 
     public static class SceneManager
@@ -38,6 +36,5 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return Engine.LoadScene(sceneBuildIndex, mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { return Engine.LoadScene(Engine.SceneIndex(sceneName), mode); }
         public static AsyncOperation UnloadSceneAsync(Scene scene) { return Engine.UnloadScene(scene.data); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
     }
 }

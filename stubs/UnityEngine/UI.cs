@@ -16,7 +16,6 @@ namespace UnityEngine.Events
         [NonSerialized]
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void Invoke() { foreach (UnityAction call in listeners.ToArray()) call(); }
     }
 
@@ -26,7 +25,6 @@ namespace UnityEngine.Events
         [NonSerialized]
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in listeners.ToArray()) call(arg0); }
     }
 }
@@ -55,7 +53,6 @@ namespace UnityEngine.UI
     public class Button : Behaviour
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
-        public bool interactable = true;
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 

@@ -17,37 +17,37 @@ namespace BeardedManStudios.Forge.Networking.Unity
 
         public ChainGameManagerBehavior InstantiateChainGameManager(int index = 0, Vector3? position = null)
         {
-            return Spawn<ChainGameManagerBehavior>(ChainGameManagerPrefabs, "ChainGameManager", index, position);
+            return Spawn<ChainGameManagerBehavior>("ChainGameManager", index, position);
         }
 
         public ChainPlayer InstantiateChainPlayer(int index = 0, Vector3? position = null)
         {
-            return Spawn<ChainPlayer>(ChainPlayerPrefabs, "ChainPlayer", index, position);
+            return Spawn<ChainPlayer>("ChainPlayer", index, position);
         }
 
         public ChainLink InstantiateChainLink(int index = 0, Vector3? position = null)
         {
-            return Spawn<ChainLink>(ChainLinkPrefabs, "ChainLink", index, position);
+            return Spawn<ChainLink>("ChainLink", index, position);
         }
 
         public CustomerOrder InstantiateCustomerOrder(int index = 0, Vector3? position = null)
         {
-            return Spawn<CustomerOrder>(CustomerOrderPrefabs, "CustomerOrder", index, position);
+            return Spawn<CustomerOrder>("CustomerOrder", index, position);
         }
 
         public FacilitatorSessionManagerBehavior InstantiateFacilitatorSessionManager(int index = 0, Vector3? position = null)
         {
-            return Spawn<FacilitatorSessionManagerBehavior>(FacilitatorSessionManagerPrefabs, "FacilitatorSessionManager", index, position);
+            return Spawn<FacilitatorSessionManagerBehavior>("FacilitatorSessionManager", index, position);
         }
 
         public SupplyChainLobbyPlayerBehavior InstantiateSupplyChainLobbyPlayer(int index = 0, Vector3? position = null)
         {
-            return Spawn<SupplyChainLobbyPlayerBehavior>(SupplyChainLobbyPlayerPrefabs, "SupplyChainLobbyPlayer", index, position);
+            return Spawn<SupplyChainLobbyPlayerBehavior>("SupplyChainLobbyPlayer", index, position);
         }
 
         public VOIPPlayerBehavior InstantiateVOIPPlayer(int index = 0, Vector3? position = null)
         {
-            return Spawn<VOIPPlayerBehavior>(VOIPPlayerPrefabs, "VOIPPlayer", index, position);
+            return Spawn<VOIPPlayerBehavior>("VOIPPlayer", index, position);
         }
 
         private partial GameObject[] Prefabs(string contract)

@@ -113,11 +113,9 @@ namespace BeardedManStudios.Forge.Networking.Unity
 
         // ---- Objects ----
 
-        T Spawn<T>(GameObject[] prefabs, string contract, int index, Vector3? position) where T : NetworkBehavior
+        T Spawn<T>(string contract, int index, Vector3? position) where T : NetworkBehavior
         {
-            GameObject go = position.HasValue ? Instantiate(prefabs[index], position.Value, Quaternion.identity) : Instantiate(prefabs[index]);
-            T behavior = go.GetComponent<T>();
-            NetworkObject obj = Bind(behavior, contract, index, Networker.Me);
+            NetworkObject obj = Make(contract, index, position, Networker.Me);
             if (IsServer)
             {
                 Register(obj, nextObjectId++);
@@ -128,19 +126,7 @@ namespace BeardedManStudios.Forge.Networking.Unity
                 pending[token] = obj;
                 Networker.Send(null, new object[] { (byte)Message.CreateRequest, token, contract, index, position });
             }
-            return behavior;
-        }
-
-        NetworkObject Bind(NetworkBehavior behavior, string contract, int index, NetworkingPlayer owner)
-        {
-            NetworkObject obj = behavior.Bind();
-            obj.behavior = behavior;
-            obj.manager = this;
-            obj.Networker = Networker;
-            obj.Owner = owner;
-            obj.contract = contract;
-            obj.prefabIndex = index;
-            return obj;
+            return (T)obj.behavior;
         }
 
         /// <summary>The object is known here: on the server it is also made on every other peer.</summary>
@@ -350,7 +336,15 @@ namespace BeardedManStudios.Forge.Networking.Unity
         {
             GameObject[] prefabs = Prefabs(contract);
             GameObject go = position.HasValue ? Instantiate(prefabs[index], position.Value, Quaternion.identity) : Instantiate(prefabs[index]);
-            return Bind(go.GetComponent<NetworkBehavior>(), contract, index, owner);
+            NetworkBehavior behavior = go.GetComponent<NetworkBehavior>();
+            NetworkObject obj = behavior.Bind();
+            obj.behavior = behavior;
+            obj.manager = this;
+            obj.Networker = Networker;
+            obj.Owner = owner;
+            obj.contract = contract;
+            obj.prefabIndex = index;
+            return obj;
         }
 
         /// <summary>A joining client gets the server's scene, then the live objects, then the buffered RPCs.</summary>

@@ -10,8 +10,10 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using BeardedManStudios.Forge.Networking;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Runner
 {
@@ -103,12 +105,13 @@ public static class Runner
                 return null;
             case "type":
             case "slide":
-                // The object's name may hold spaces: the longest leading words that name one.
+                // The object's name may hold spaces: the longest leading words that name one with an
+                // input field (or a slider); the text after them may be empty.
                 string[] parts = rest.Split(' ');
-                for (int count = parts.Length - 1; count > 0; count--)
+                for (int count = parts.Length; count > 0; count--)
                 {
                     GameObject field = Engine.Find(string.Join(" ", parts.Take(count)));
-                    if (field == null) continue;
+                    if (field == null || (words[0] == "type" ? field.GetComponent<TMP_InputField>() == null : field.GetComponent<Slider>() == null)) continue;
                     string value = string.Join(" ", parts.Skip(count));
                     if (words[0] == "type") Engine.Type(field, value);
                     else Engine.Slide(field, float.Parse(value, CultureInfo.InvariantCulture));
@@ -117,7 +120,7 @@ public static class Runner
                 Console.Error.WriteLine("No active object in: " + rest);
                 return null;
             default:
-                Console.Error.WriteLine("Commands: show, click NAME, hover NAME, leave NAME, type NAME TEXT, slide NAME VALUE, wait SECONDS, quit");
+                Console.Error.WriteLine("Commands: show, click NAME, hover NAME, leave NAME, type NAME TEXT, slide NAME VALUE, wait SECONDS, quit; NAME#N is the Nth NAME");
                 return null;
         }
     }

@@ -14,7 +14,7 @@ public class ResultItem : MonoBehaviour
         nameLabel.text = playerName;
         linksLabel.text = string.Format("{0} links passed", linksPassed);
         System.TimeSpan timeSpan = System.TimeSpan.FromSeconds(timeToComplete);
-        timeLabel.text = string.Format("Card completed in {0}:{1}", timeSpan.Minutes, timeSpan.Seconds.ToString("00"));
+        timeLabel.text = string.Format("Card completed in {0}:{1}", (int)timeSpan.TotalMinutes, timeSpan.Seconds.ToString("00"));
     }
 
     public void SetCustomerOrderData(string playerName, int linksPassed, int cardsPassed)

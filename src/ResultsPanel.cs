@@ -19,7 +19,7 @@ public class ResultsPanel : MonoBehaviour
     {
         string moves = GameData.instance.TotalMoves.ToString();
         System.TimeSpan timeSpan = System.TimeSpan.FromSeconds(GameData.instance.TotalTimeSeconds);
-        string time = string.Format("{0}:{1}", timeSpan.Minutes, timeSpan.Seconds.ToString("00"));
+        string time = string.Format("{0}:{1}", (int)timeSpan.TotalMinutes, timeSpan.Seconds.ToString("00"));
 
         totalMovesLabel.text = moves;
         totalTimeLabel.text = time;

@@ -176,8 +176,8 @@ public class TabGroup : MonoBehaviour
             // totalMoves is stored as text; null counts as 0 and non-numeric text throws.
             totalMoves += Convert.ToInt32(gameResult.totalMoves);
         }
-        // Minutes and zero-padded Seconds components, e.g. 3 minutes 7 seconds shows as 3:07.
-        var totalTime = String.Format("{0}:{1}", GameData.instance.customerOrderGamesTotalTime.Minutes, GameData.instance.customerOrderGamesTotalTime.Seconds.ToString("00"));
+        // Whole minutes and zero-padded Seconds, e.g. 63 minutes 7 seconds shows as 63:07.
+        var totalTime = String.Format("{0}:{1}", (int)GameData.instance.customerOrderGamesTotalTime.TotalMinutes, GameData.instance.customerOrderGamesTotalTime.Seconds.ToString("00"));
         totalMovesLabel.text = Convert.ToString(totalMoves);
         totalTimeLabel.text = totalTime;
     }

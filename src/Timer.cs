@@ -73,7 +73,7 @@ public class Timer : MonoBehaviour
 		TimeSpan span = TimeSpan.FromSeconds(TimerSeconds);
 		//MM:SS
 		timerText.text = string.Format("{0}:{1}",
-			span.Minutes,
+			(int)span.TotalMinutes,
 			span.Seconds.ToString("00"));
 	}
 

@@ -46,13 +46,13 @@ public class NetworkTests
         Peer facilitator = session.Facilitator;
         session.ToLobby("Standard");
 
-        // The first row's player is kicked: that client quits and its row goes.
-        string first = Regex.Match(facilitator.Show(), "Player Row\\(Clone\\)\\n *Name \"(\\w+)\"").Groups[1].Value;
-        Peer kicked = session.Players[first == "Alice" ? 0 : 1], stays = session.Players[first == "Alice" ? 1 : 0];
-        string other = first == "Alice" ? "Bob" : "Alice";
-        facilitator.Do("click Player Row(Clone)/Kick");
+        // The second row's player is kicked: that client quits and its row goes.
+        string second = Regex.Matches(facilitator.Show(), "Player Row\\(Clone\\)\\n *Name \"(\\w+)\"")[1].Groups[1].Value;
+        Peer kicked = session.Players[second == "Alice" ? 0 : 1], stays = session.Players[second == "Alice" ? 1 : 0];
+        string other = second == "Alice" ? "Bob" : "Alice";
+        facilitator.Do("click Kick#2");
         Assert.True(kicked.Exited());
-        facilitator.WaitFor($"Name \"{first}\"", false);
+        facilitator.WaitFor($"Name \"{second}\"", false);
 
         facilitator.Do("click Begin");
         stays.WaitFor("Slot 1 \"[A-Z]");

@@ -16,12 +16,12 @@ public class OnePeerTests
     static string Active { get { return SceneManager.GetActiveScene().name; } }
     static int BeltCount(int id) { return Play.Node(id).beltLinks.Count(l => l != null); }
 
-    static List<(int, int)> Deal(string choice, int players)
+    static List<(int, int)> Deal(string choice, int players, int minutes = 0)
     {
         for (int seed = 1; ; seed++)
         {
             UnityEngine.Random.InitState(seed);
-            Play.Game(choice, players);
+            Play.Game(choice, players, minutes);
             List<(int, int)> moves = Play.Solve(choice == "Customer Order");
             if (moves != null) return moves;
         }
@@ -75,7 +75,8 @@ public class OnePeerTests
     [Fact]
     public void StandardGameIsWonWhenEveryCardIsCompleteThenResultsRestartAGame()
     {
-        List<(int, int)> moves = Deal("Standard", 2);
+        List<(int, int)> moves = Deal("Standard", 2, 90);
+        for (int minute = 0; minute < 61; minute++) Engine.Step(60);
         Play.Moves(moves);
         Play.Wait(1);
         Assert.Equal("Congratulations!", Text("Win Lose/Title"));
@@ -87,8 +88,9 @@ public class OnePeerTests
         Assert.Equal("Results", Active);
         Assert.Equal(2, Engine.Find("Results").transform.childCount);
         Assert.Equal("Me", Text("Result(Clone)/Name"));
-        Assert.StartsWith("Card completed in 0:0", Text("Result(Clone)/Time"));
+        Assert.StartsWith("Card completed in 61:0", Text("Result(Clone)/Time"));
         Assert.Equal(moves.Count(m => m.Item2 != 0).ToString(), Text("Total Moves"));
+        Assert.StartsWith("61:0", Text("Total Time"));
 
         ChainGameManager first = ChainGameManager.Instance;
         Play.Do("click Restart", 10);
@@ -150,7 +152,7 @@ public class OnePeerTests
         {
             data.gameResults.Add(new GameResults { totalMoves = (game * 10).ToString(), totalTime = "1:00", players = new List<CustomerOrderPlayerCompleteNode> { Row("Ann", game, 1), Row("Bob", 2 * game, 0) } });
         }
-        data.customerOrderGamesTotalTime = System.TimeSpan.FromMinutes(3);
+        data.customerOrderGamesTotalTime = System.TimeSpan.FromMinutes(63);
         data.customerOrderPlayerCompleteNodes.AddRange(new[] { Row("Ann", 4, 2), Row("Bob", 1, 1) });
         data.TotalMoves = 5;
         data.TotalTimeSeconds = 65;
@@ -163,7 +165,7 @@ public class OnePeerTests
         Assert.Equal(new[] { "Ann", "10 links passed", "Card passed 5 times", "Bob", "13 links passed", "Card passed 1 times" },
             Engine.Find("Results").GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
         Assert.Equal("65", Text("Total Moves"));
-        Assert.Equal("4:05", Text("Total Time"));
+        Assert.Equal("64:05", Text("Total Time"));
 
         Play.Do("click Tab 2");
         Assert.Equal("2 links passed", Text("Order Result(Clone)/Links"));
@@ -248,21 +250,22 @@ public class OnePeerTests
     [Fact]
     public void TheFacilitatorsClockRunsPausesAddsAndResets()
     {
-        Play.Game("Standard", 2);
+        Play.Game("Standard", 2, 90);
         Timer timer = Object.FindObjectOfType<Timer>();
         Play.Wait(10);
-        Assert.InRange(timer.TimerSeconds, 1789, 1791);
+        Assert.InRange(timer.TimerSeconds, 5389, 5391);
+        Assert.StartsWith("89:", Text("Timer/Time"));
         FacilitatorSessionManager session = Object.FindObjectOfType<FacilitatorSessionManager>();
         session.RpcTimerControl(TimerControlSignal.ADD_ONE);
         session.RpcTimerControl(TimerControlSignal.ADD_FIVE);
-        Assert.InRange(timer.TimerSeconds, 2149, 2151);
+        Assert.InRange(timer.TimerSeconds, 5749, 5751);
         Play.Do("click Play Pause");
         double paused = timer.TimerSeconds;
         Play.Wait(5);
         Assert.Equal(paused, timer.TimerSeconds);
         Play.Do("click Reset");
-        Assert.Equal(1800, timer.TimerSeconds);
-        Assert.Equal("30:00", Text("Timer/Time"));
+        Assert.Equal(5400, timer.TimerSeconds);
+        Assert.Equal("90:00", Text("Timer/Time"));
     }
 
     [Fact]
@@ -296,6 +299,8 @@ public class OnePeerTests
         TextMeshProUGUI message = Engine.Find("Messages/Message(Clone)").GetComponent<TextMeshProUGUI>();
         Assert.Equal(("Facilitator: hello", Color.black), (message.text, message.color));
         Assert.Equal("", Engine.Find("Chat Input").GetComponent<TMP_InputField>().text);
+        Play.Do("type Chat Input");
+        Assert.Equal(1, Engine.Find("Messages").transform.childCount);
 
         Play.Do("click Begin", 2);
         Play.Do("type Chat Input in game");

@@ -20,11 +20,12 @@ static class Play
     }
 
     /// <summary>From the game choice to a dealt game with the clock running.</summary>
-    public static void Game(string choice, int players)
+    public static void Game(string choice, int players, int minutes = 0)
     {
         Server();
         Do("click " + choice, 2);
         Do("slide Player Count " + players);
+        if (minutes > 0) Do("type Session Minutes " + minutes);
         Do("click Set Up", 2);
         Do("click Begin", 10);
         Do("click Play Pause");

@@ -159,15 +159,20 @@ namespace UnityEngine
             slider.onValueChanged.Invoke(slider.value);
         }
 
-        /// <summary>The first active object with this name, or whose path ends with it.</summary>
+        /// <summary>The first active object, in Dump's order, with this name or whose path ends with it; NAME#N is the Nth.</summary>
         public static GameObject Find(string nameOrPath)
         {
-            foreach (Component c in registry)
-            {
-                if (c is Transform t && t.gameObject.activeInHierarchy && ("/" + Path(t)).EndsWith("/" + nameOrPath))
-                    return t.gameObject;
-            }
-            return null;
+            int mark = nameOrPath.LastIndexOf('#'), nth;
+            if (mark > 0 && int.TryParse(nameOrPath.Substring(mark + 1), out nth) && nth > 0) nameOrPath = nameOrPath.Substring(0, mark);
+            else nth = 1;
+            return scenes.Where(s => s.loaded).Append(dontDestroy).SelectMany(s => s.roots.ToArray()).SelectMany(r => Active(r.transform))
+                .Where(t => ("/" + Path(t)).EndsWith("/" + nameOrPath)).Skip(nth - 1).FirstOrDefault()?.gameObject;
+        }
+
+        static IEnumerable<Transform> Active(Transform t)
+        {
+            if (!t.gameObject.activeInHierarchy) return Enumerable.Empty<Transform>();
+            return new[] { t }.Concat(t.children.ToArray().SelectMany(Active));
         }
 
         static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }

@@ -165,15 +165,12 @@ namespace UnityEngine
             int mark = nameOrPath.LastIndexOf('#'), nth;
             if (mark > 0 && int.TryParse(nameOrPath.Substring(mark + 1), out nth) && nth > 0) nameOrPath = nameOrPath.Substring(0, mark);
             else nth = 1;
-            return scenes.Where(s => s.loaded).Append(dontDestroy).SelectMany(s => s.roots.ToArray()).SelectMany(r => Active(r.transform))
+            return Listed().SelectMany(s => s.roots.ToArray()).SelectMany(r => r.transform.GetComponentsInChildren<Transform>())
                 .Where(t => ("/" + Path(t)).EndsWith("/" + nameOrPath)).Skip(nth - 1).FirstOrDefault()?.gameObject;
         }
 
-        static IEnumerable<Transform> Active(Transform t)
-        {
-            if (!t.gameObject.activeInHierarchy) return Enumerable.Empty<Transform>();
-            return new[] { t }.Concat(t.children.ToArray().SelectMany(Active));
-        }
+        /// <summary>The scenes Dump lists, in its order.</summary>
+        static IEnumerable<SceneData> Listed() { return scenes.Where(s => s.loaded).Append(dontDestroy); }
 
         static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
 
@@ -181,7 +178,7 @@ namespace UnityEngine
         public static string Dump()
         {
             var text = new StringBuilder();
-            foreach (SceneData scene in scenes.Where(s => s.loaded).Append(dontDestroy))
+            foreach (SceneData scene in Listed())
             {
                 text.Append("== ").Append(scene.name).Append(scene == active ? " (active)" : "").AppendLine();
                 foreach (GameObject root in scene.roots.ToArray()) Dump(root.transform, 1, text);

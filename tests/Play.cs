@@ -63,7 +63,8 @@ static class Play
     /// <summary>
     /// The shortest list of moves, by the server's rules, to a goal on the belts and the counts of
     /// links on the cards: (from, to) sends a link, (from, 0) adds the top link to the card; only
-    /// the order card's holder adds in the customer order game (holder > 0). Stations are numbered
+    /// the order card's holder adds in the customer order game (holder > 0). Links on a card take
+    /// places on that station's belt, as the clients check. Stations are numbered
     /// from 1; belts list their links bottom first.
     /// </summary>
     public static List<(int from, int to)> Solve(List<ChainType>[] start, ChainType[][] orders, System.Func<int, int, bool> joined, int holder,
@@ -91,7 +92,7 @@ static class Play
                 if (cards[a] < 4 && (holder == 0 || a == holder - 1) && orders[a][cards[a]] == top) next.Add((a + 1, 0));
                 for (int b = 0; b < count; b++)
                 {
-                    if (b != a && joined(a + 1, b + 1) && belts[b].Count + (holder > 0 ? 0 : cards[b]) < 4) next.Add((a + 1, b + 1));
+                    if (b != a && joined(a + 1, b + 1) && belts[b].Count + cards[b] < 4) next.Add((a + 1, b + 1));
                 }
                 foreach (var (from, to) in next)
                 {

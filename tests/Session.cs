@@ -59,7 +59,7 @@ sealed class Session : IDisposable
 
     string Stations() { return string.Join("\n", Regex.Matches(Server.Show(), "Node \\d [^\\n]*").Select(m => m.Value)); }
 
-    string Belts(Peer peer) { return string.Join("\n", Regex.Matches(peer.Show(), "Node \\d \\[belt [^\\]]*").Select(m => m.Value)); }
+    string Belts(string screen) { return string.Join("\n", Regex.Matches(screen, "Node \\d \\[belt [^\\]]*").Select(m => m.Value)); }
 
     /// <summary>The server's stations: belts (bottom first), card link counts, orders and the order card's holder.</summary>
     public (List<ChainType>[] belts, int[] cards, ChainType[][] orders, int holder) State()
@@ -85,7 +85,7 @@ sealed class Session : IDisposable
         {
             string before = Stations();
             Peer player = At(from);
-            for (int wait = 0; Belts(player) != Belts(Server); wait++)
+            for (int wait = 0; Belts(player.Show()) != Belts(before); wait++)
             {
                 Assert.True(wait < 50, $"The belts never reached {from}:\n{player.Show()}");
                 Thread.Sleep(100);

@@ -29,6 +29,7 @@ public class ChainGameManager : ChainGameManagerBehavior
     public List<ChainLink> customerOrderCardLinks;
 
     public bool playing = true;
+    bool finished = false;
     int moves = 0;
 
     void Start()
@@ -83,7 +84,7 @@ public class ChainGameManager : ChainGameManagerBehavior
         }
 
         // Runs every frame on every peer, but CheckWinConditions returns at once except on the
-        // server.
+        // server, until the game has finished.
         if (GameData.instance.Variation == GameVariation.STANDARD)
             CheckWinConditions();
     }
@@ -480,7 +481,7 @@ public class ChainGameManager : ChainGameManagerBehavior
     /// </summary>
     public void CheckWinConditions()
     {
-        if (!networkObject.IsServer)
+        if (!networkObject.IsServer || finished)
             return;
 
         bool completeCheck = true;
@@ -495,6 +496,7 @@ public class ChainGameManager : ChainGameManagerBehavior
         if (completeCheck)
         {
             playing = false;
+            finished = true;
             timer.TimerRunning = false;
             GameData.instance.TotalTimeSeconds = (int)(GameData.instance.SessionMinutes * 60 - timer.TimerSeconds);
             FindObjectOfType<FacilitatorSessionManager>().RpcFinishGame(completeCheck, moves, GameData.instance.TotalTimeSeconds);
@@ -505,6 +507,7 @@ public class ChainGameManager : ChainGameManagerBehavior
         if (playing)
             return;
 
+        finished = true;
         GameData.instance.TotalTimeSeconds = (int)(GameData.instance.SessionMinutes * 60 - timer.TimerSeconds);
         FindObjectOfType<FacilitatorSessionManager>().RpcFinishGame(completeCheck, moves, GameData.instance.TotalTimeSeconds);
     }

@@ -157,6 +157,10 @@ public class CustomizationVisualizer : MonoBehaviour
         {
             SetModification(Apperance_Detail.ACCESSORY, dic.GetModelChoice(Apperance_Detail.ACCESSORY, (int)GameData.instance.Environment));
         }
+        else
+        {
+            SetModification(Apperance_Detail.ACCESSORY, null);
+        }
 
         // Colours are applied last so they also tint the parts created above.
         Color c = CustomizationDictionary.instance.GetColorChoice(Apperance_Detail.SKIN_COLOR, (int)char.GetNumericValue(visualData, 0));

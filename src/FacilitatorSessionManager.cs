@@ -192,7 +192,6 @@ public class FacilitatorSessionManager : FacilitatorSessionManagerBehavior
                 //We found an empty spot tentatively
                 Debug.Log("Found new empty slot for player");
                 indexID = i;
-                break;
             }
         }
 

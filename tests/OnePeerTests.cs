@@ -110,6 +110,10 @@ public class OnePeerTests
             Play.Wait(0.5f);
             Assert.Equal(("Oh no!", message), (Text("Win Lose/Title"), Text("Win Lose/Info")));
             Assert.Null(Engine.Find("Node 1/Complete"));
+            // The game is finished once: a clock started again later changes no total.
+            int total = GameData.instance.TotalTimeSeconds;
+            Play.Do("click Play Pause", 2);
+            Assert.Equal(total, GameData.instance.TotalTimeSeconds);
         }
     }
 
@@ -243,6 +247,7 @@ public class OnePeerTests
 
         session.RemovePlayerID(new BeardedManStudios.Forge.Networking.RpcArgs(new object[] { 5u }));
         Play.Wait(0.1f);
+        session.PlayerJoined(6, "Bo");
         session.PlayerJoined(7, "Cy");
         Assert.Equal(new[] { 7u, 6u, empty, empty, empty, empty }, Slots());
     }
@@ -322,6 +327,10 @@ public class OnePeerTests
         Assert.NotNull(Engine.Find("Node 1/Avatar/Accessory/OFFICE Accessory(Clone)"));
         Assert.Equal(choices.skincolorChoices[0], Engine.Find("Head 1(Clone)").GetComponent<SpriteRenderer>().color);
         Assert.Equal(choices.haircolorChoices[1], Engine.Find("Head 1(Clone)/Hair").GetComponent<SpriteRenderer>().color);
+
+        Play.Node(1).Visualizer.SetAppearance("0110100");
+        Play.Wait(0.1f);
+        Assert.Null(Engine.Find("Node 1/Avatar/Accessory/OFFICE Accessory(Clone)"));
     }
 
     [Fact]

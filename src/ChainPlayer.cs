@@ -123,14 +123,15 @@ public class ChainPlayer : ChainPlayerBehavior
 
             if (Input.GetMouseButtonDown(0))
             {
-                // The belt keeps empty slots; a card holder may still pass the card.
-                if (myNode.beltLinks.Count(link => link != null) <= 0 && myNode.card == null)
+                RaycastHit2D hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(Input.mousePosition), Vector2.zero, 100f);
+
+                // Only a click on a station sends. The belt keeps empty slots; a card holder may
+                // still pass the card.
+                if (hit && hit.transform.CompareTag("Node") && myNode.beltLinks.Count(link => link != null) <= 0 && myNode.card == null)
                 {
                     FindObjectOfType<NotificationBox>().CreateNotification("Oops!", "You don't have any links to send!");
                     return;
                 }
-
-                RaycastHit2D hit = Physics2D.Raycast(Camera.main.ScreenToWorldPoint(Input.mousePosition), Vector2.zero, 100f);
 
                 if (hit && hit.transform.CompareTag("Node") && !FindObjectOfType<NotificationBox>().NotificationIsActive())
                 {

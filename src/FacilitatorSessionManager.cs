@@ -68,8 +68,8 @@ public class FacilitatorSessionManager : FacilitatorSessionManagerBehavior
             networkObject.Owner.disconnected -= FacilitatorLeft;
         }
 
-        //If we are the Facilitator, remove events concerning other players
-        if(GameData.instance.Facilitator)
+        //If we are the server, remove events concerning other players
+        if(networkObject.IsServer)
         { 
             NetworkManager.Instance.Networker.playerTimeout -= PlayerTimeout;
             NetworkManager.Instance.Networker.playerDisconnected -= PlayerDisconnected;
@@ -154,7 +154,7 @@ public class FacilitatorSessionManager : FacilitatorSessionManagerBehavior
                     playerList?.RemovePlayer(forgeID);
 
                     var gameManager = FindObjectOfType<ChainGameManager>();
-                    gameManager?.Me.RpcSendMessage(name + " has disconnected.");
+                    gameManager?.Me?.RpcSendMessage(name + " has disconnected.");
                 }
             });
         }

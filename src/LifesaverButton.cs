@@ -14,6 +14,7 @@ public class LifesaverButton : MonoBehaviour
         FacilitatorSessionManager facilitatorSessionManager = FindObjectOfType<FacilitatorSessionManager>();
         facilitatorSessionManager.LifesaverEnabled(!facilitatorSessionManager.LifesaverActive);
         transform.GetComponent<Image>().color = facilitatorSessionManager.LifesaverActive ? lifesaverEnabledColor : normalColor;
+        facilitatorSessionManager.OnLifeSaverChangeStatus -= LifesaverUsed;
         facilitatorSessionManager.OnLifeSaverChangeStatus += LifesaverUsed;
     }
 

@@ -151,7 +151,7 @@ public abstract class Node : MonoBehaviour
             return;
         }
 
-        for (int i = 0; i < beltLinks.Capacity; i++)
+        for (int i = 0; i < beltLinks.Count; i++)
         {
             if (beltLinks[i] == null)
             {

@@ -37,6 +37,7 @@ public class Timer : MonoBehaviour
 			yield return new WaitForSeconds(0.1f);
 		}
 
+		ChainGameManager.Instance.OnTimerUpdate -= UpdateTimer;
 		ChainGameManager.Instance.OnTimerUpdate += UpdateTimer;
 	}
 

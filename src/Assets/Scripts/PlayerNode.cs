@@ -12,14 +12,13 @@ namespace Assets.Scripts
             
             if(GameData.instance.Variation == GameVariation.CUSTOMER_ORDER){
                 ChainGameManager.Instance.customerOrderLinkAdded = link;
-                ChainGameManager.Instance.customerOrderCardLinks.Add(link);
+                if (link != null) ChainGameManager.Instance.customerOrderCardLinks.Add(link);
             }
 
             if (link == null) return;
 
-            // Indexes up to Capacity, so cardLinks must already hold Capacity entries, for example
-            // null placeholders.
-            for (int i = 0; i < cardLinks.Capacity; i++)
+            // cardLinks holds a null placeholder for each empty slot.
+            for (int i = 0; i < cardLinks.Count; i++)
             {
                 if (cardLinks[i] == null)
                 {
@@ -63,7 +62,7 @@ namespace Assets.Scripts
 
             ChainLink link = ChainGameManager.Instance.customerOrderLinkAdded;
             
-            for (int i = 0; i < cardLinks.Capacity; i++)
+            for (int i = 0; i < cardLinks.Count; i++)
             {
                 if (cardLinks[i] == null || cardLinks[i] == link)
                 {

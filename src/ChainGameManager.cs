@@ -414,7 +414,7 @@ public class ChainGameManager : ChainGameManagerBehavior
 
         if (networkObject.IsServer)
         {
-            if (GameData.instance.Variation == GameVariation.STANDARD && senderNode.IsComplete())
+            if (GameData.instance.Variation == GameVariation.STANDARD && !senderNode.CompleteFlag && senderNode.IsComplete())
             {
                 // Seconds elapsed: session length minus remaining time. For example 10 minutes
                 // with 420 s left gives 180.

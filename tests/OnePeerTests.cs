@@ -16,13 +16,13 @@ public class OnePeerTests
     static string Active { get { return SceneManager.GetActiveScene().name; } }
     static int BeltCount(int id) { return Play.Node(id).beltLinks.Count(l => l != null); }
 
-    static List<(int, int)> Deal(string choice, int players, int minutes = 0)
+    static List<(int, int)> Deal(string choice, int players, int minutes = 0, System.Func<List<ChainType>[], int[], bool> goal = null)
     {
         for (int seed = 1; ; seed++)
         {
             UnityEngine.Random.InitState(seed);
             Play.Game(choice, players, minutes);
-            List<(int, int)> moves = Play.Solve(choice == "Customer Order");
+            List<(int, int)> moves = Play.Solve(choice == "Customer Order", goal);
             if (moves != null) return moves;
         }
     }
@@ -98,6 +98,15 @@ public class OnePeerTests
         Assert.NotSame(first, ChainGameManager.Instance);
         Assert.Equal(7, Enumerable.Range(1, 2).Sum(BeltCount));
         Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AStationThatPassesOnALinkAfterItsCardIsCompleteIsCountedOnce()
+    {
+        // Station 1's finished three-link card leaves room for one link from station 2.
+        Play.Moves(Deal("Standard", 2, goal: (belts, cards) => Play.Node(1).cardOrder[3] == ChainType.NULL && cards[0] == 3 && belts[0].Count == 0 && belts[1].Count > 0));
+        Play.Moves(new List<(int, int)> { (2, 1), (1, 2) });
+        Assert.Single(GameData.instance.playerCompleteNodes);
     }
 
     [Fact]

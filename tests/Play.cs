@@ -48,16 +48,16 @@ static class Play
 
     public static PlayerNode Node(int id) { return (PlayerNode)GameSceneInit.Instance.GetNodeByID(id); }
 
-    /// <summary>The moves that win the game dealt on this server (see Solve below).</summary>
-    public static List<(int from, int to)> Solve(bool customerOrder)
+    /// <summary>The moves that win the game dealt on this server, or reach the goal given (see Solve below).</summary>
+    public static List<(int from, int to)> Solve(bool customerOrder, System.Func<List<ChainType>[], int[], bool> goal = null)
     {
         PlayerNode[] nodes = GameSceneInit.Instance.nodeList;
         ChainType[][] orders = nodes.Select(n => n.cardOrder).ToArray();
         int holder = customerOrder ? nodes.First(n => n.card != null).NodeID() : 0;
         return Solve(nodes.Select(n => n.beltLinks.Where(l => l != null).Select(l => l.GetChainType()).ToList()).ToArray(),
             orders, (a, b) => nodes[a - 1].IsConnectedTo(nodes[b - 1]), holder,
-            (belts, cards) => holder > 0 ? cards[holder - 1] == 4 && belts[holder - 1].Count == 0
-                : Enumerable.Range(0, nodes.Length).All(i => belts[i].Count == 0 && cards[i] == orders[i].Count(t => t != ChainType.NULL)));
+            goal ?? ((belts, cards) => holder > 0 ? cards[holder - 1] == 4 && belts[holder - 1].Count == 0
+                : Enumerable.Range(0, nodes.Length).All(i => belts[i].Count == 0 && cards[i] == orders[i].Count(t => t != ChainType.NULL))));
     }
 
     /// <summary>

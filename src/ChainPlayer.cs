@@ -238,9 +238,9 @@ public class ChainPlayer : ChainPlayerBehavior
         {
             return;
         }
-        int nodeAS = args.GetNext<int>();
+        int senderID = args.GetNext<int>();
         int nodeID = args.GetNext<int>();
-        ChainGameManager.Instance.RpcSendLink(nodeAS, nodeID);
+        ChainGameManager.Instance.RpcSendLink(senderID, nodeID);
     }
 
     public void RpcRequestAddToCard()
@@ -274,8 +274,8 @@ public class ChainPlayer : ChainPlayerBehavior
         {
             return;
         }
-        int nodeAS = args.GetNext<int>();
-        ChainType[] cards = ChainGameManager.Instance.GetCardOrder(nodeAS);
+        int nodeID = args.GetNext<int>();
+        ChainType[] cards = ChainGameManager.Instance.GetCardOrder(nodeID);
         networkObject.SendRpc(RPC_SET_CARD_ORDER, Receivers.AllBuffered, (int)cards[0], (int)cards[1], (int)cards[2], (int)cards[3]);
     }
 
@@ -406,11 +406,11 @@ public class ChainPlayer : ChainPlayerBehavior
         {
             return;
         }
-        int nodeAS = args.GetNext<int>();
+        int senderID = args.GetNext<int>();
         int nodeID = args.GetNext<int>();
-        Debug.Log("Sender Node: " + nodeAS);
+        Debug.Log("Sender Node: " + senderID);
         Debug.Log("Target Node: " + nodeID);
-        ChainGameManager.Instance.RpcSendCard(nodeAS, nodeID);
+        ChainGameManager.Instance.RpcSendCard(senderID, nodeID);
     }
 
     // Information Hiding

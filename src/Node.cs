@@ -91,7 +91,7 @@ public abstract class Node : MonoBehaviour
             if (beltLinks[i] != null)
             {
                 // Get the type of the next link to add to the card.
-                ChainType TypeNextLink = beltLinks[i].GetChainType();
+                ChainType nextLinkType = beltLinks[i].GetChainType();
 
                 // Loop through the card. Find the first available slot.
                 for (int k = cardLinks.Count - 1; k >= 0; k--)
@@ -108,12 +108,12 @@ public abstract class Node : MonoBehaviour
                         // Check if the next card link will match the desired card order.
                         // If it matches, the card isn't full, so we can return true.
                         // If it doesn't, we can't add anything else to the card.
-                        return cardOrder[k + 1] == TypeNextLink;
+                        return cardOrder[k + 1] == nextLinkType;
                     }
                 }
 
                 // If we haven't reached any links in the card and our type matches the first slot, we can add.
-                return cardOrder[0] == TypeNextLink;
+                return cardOrder[0] == nextLinkType;
             }
         }
 
@@ -189,16 +189,16 @@ public abstract class Node : MonoBehaviour
         // Loop through the card,
         for (int i = 0; i < MAXLINKCOUNT; i++)
         {
-            ChainType Card = ChainType.NULL;
+            ChainType linkType = ChainType.NULL;
 
             // If our chain link is valid,
             if (cardLinks[i] != null)
             {
-                Card = cardLinks[i].GetChainType();
+                linkType = cardLinks[i].GetChainType();
             }
 
             // Check the card types against our card order. Return false if they don't match
-            if (Card != cardOrder[i])
+            if (linkType != cardOrder[i])
             {
                 return false;
             }

@@ -170,12 +170,12 @@ public class SupplyChainLobbyPlayer : SupplyChainLobbyPlayerBehavior
         int playerCount = args.GetNext<int>();
         bool guestsInAudio = args.GetNext<bool>();
         bool avatarCustomization = args.GetNext<bool>();
-        GameDifficulty Difficulty = (GameDifficulty)args.GetNext<int>();
-        GameEnvironment Environment = (GameEnvironment)args.GetNext<int>();
+        GameDifficulty difficulty = (GameDifficulty)args.GetNext<int>();
+        GameEnvironment environment = (GameEnvironment)args.GetNext<int>();
         int sessionMinutes = args.GetNext<int>();
         GameVariation variation = (GameVariation)args.GetNext<int>();
 
-        GameData.instance.SetData(playerCount, guestsInAudio, avatarCustomization, Difficulty, Environment, sessionMinutes,
+        GameData.instance.SetData(playerCount, guestsInAudio, avatarCustomization, difficulty, environment, sessionMinutes,
     variation);
     }
 }

@@ -47,7 +47,7 @@ public class FacilitatorSessionManager : FacilitatorSessionManagerBehavior
         //If this is the facilitator, setup player list for supply chain
         if(GameData.instance.Facilitator)
         {
-            if(SceneManager.GetActiveScene().buildIndex == 2)
+            if(SceneManager.GetActiveScene().buildIndex == (int)SceneIndexes.SETUP)
             {
                 GameData.instance.FacilitatorPlayerList = ListInitializer.Repeated(new PlayerProfile(), GameData.instance.PlayerCount);
             }

@@ -40,7 +40,7 @@ public class GameManager : MonoBehaviour
 			return;
 		}
 
-		SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive);
+		SceneManager.LoadSceneAsync((int)SceneIndexes.TITLE_SCREEN, LoadSceneMode.Additive);
 	}
 
 	private void NetworkSceneChanging(int index, LoadSceneMode mode)

@@ -64,7 +64,7 @@ public class SetupPanel : MonoBehaviour
 	}
 	public void SetDifficultyToggle(bool state)
 	{
-		difficulty = (GameDifficulty)(state ? 1 : 0);
+		difficulty = state ? GameDifficulty.HARD : GameDifficulty.STANDARD;
 	}
 	public void SetSessionMinutes(string minutesText)
 	{

@@ -13,7 +13,7 @@ public class ChainPlayer : ChainPlayerBehavior
 {
     TMP_InputField chatInput;
 
-    public Assets.Scripts.PlayerNode myNode { get; private set; }
+    public PlayerNode myNode { get; private set; }
     public Node hitNode { get; private set; }
 
     // Peer References
@@ -56,7 +56,7 @@ public class ChainPlayer : ChainPlayerBehavior
     // Called after ids are set by server
     public void Finishinit()
     {
-        foreach (Assets.Scripts.PlayerNode node in GameSceneInit.Instance.nodeList)
+        foreach (PlayerNode node in GameSceneInit.Instance.nodeList)
         {
             if (node.NodeID() == GameData.instance.pID)
             {
@@ -343,7 +343,7 @@ public class ChainPlayer : ChainPlayerBehavior
 
         if (!networkObject.IsOwner)
         {
-            myNode = GameSceneInit.Instance.GetNodeByID(nodeID) as Assets.Scripts.PlayerNode;
+            myNode = GameSceneInit.Instance.GetNodeByID(nodeID) as PlayerNode;
             myNode.AssignedPlayerName = playerName;
             myNode.transform.GetChild(0).GetChild(0).gameObject.SetActive(true);
             myNode.transform.GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text = playerName;

@@ -76,9 +76,7 @@ public class CustomizationVisualizer : MonoBehaviour
                 }
                 else if (sr.transform.tag == "Hair")
                 {
-                    {
-                        sr.color = hairColor;
-                    }
+                    sr.color = hairColor;
                 }
             }
         }
@@ -163,8 +161,7 @@ public class CustomizationVisualizer : MonoBehaviour
         }
 
         // Colours are applied last so they also tint the parts created above.
-        Color c = CustomizationDictionary.instance.GetColorChoice(Apperance_Detail.SKIN_COLOR, (int)char.GetNumericValue(visualData, 0));
-        SetColor(Apperance_Detail.SKIN_COLOR, c);
+        SetColor(Apperance_Detail.SKIN_COLOR, dic.GetColorChoice(Apperance_Detail.SKIN_COLOR, (int)char.GetNumericValue(visualData, 0)));
         SetColor(Apperance_Detail.HAIR_COLOR, dic.GetColorChoice(Apperance_Detail.HAIR_COLOR, (int)char.GetNumericValue(visualData, 1)));
     }
 }

@@ -80,7 +80,7 @@ public class GameSceneInit : MonoBehaviour
                 {
                     layouts = standardNodeLayouts;
                 }
-                else if ((GameData.instance.Variation == GameVariation.CUSTOMER_ORDER))
+                else if (GameData.instance.Variation == GameVariation.CUSTOMER_ORDER)
                 {
                     layouts = customerNodeLayouts;
                 }
@@ -90,7 +90,7 @@ public class GameSceneInit : MonoBehaviour
                 {
                     if (node.PlayerCount == GameData.instance.PlayerCount)
                     {
-                        layoutObject = Instantiate(node.LayoutPrefab) as GameObject;
+                        layoutObject = Instantiate(node.LayoutPrefab);
                         break;
                     }
                 }

@@ -30,7 +30,7 @@ public class Initialisation : MonoBehaviour
         for (int count = 0; count < spawnAmount; count++)
         {
             yield return new WaitForEndOfFrame();
-            progress = (float)count / (float)spawnAmount;
+            progress = (float)count / spawnAmount;
         }
 
         yield return new WaitForSeconds(0.5f);

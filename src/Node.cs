@@ -157,9 +157,7 @@ public abstract class Node : MonoBehaviour
             {
                 beltLinks[i] = link;
                 linkCounter++;
-                Vector3 endLinkPosition;
-                endLinkPosition = belt.GetLinkPosition(i);
-                link.transform.position = endLinkPosition;
+                link.transform.position = belt.GetLinkPosition(i);
 
                 if (OnLinkSentToBelt is not null)
                 {

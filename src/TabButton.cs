@@ -7,7 +7,7 @@ public class TabButton : MonoBehaviour, IPointerClickHandler, IPointerEnterHandl
 {
     public TabGroup tabGroup;
     public ResultsPanel resultsPanel;
-    public UnityEngine.UI.Image background;
+    public Image background;
     // Start is called before the first frame update
     void Start()
     {
